@@ -105,7 +105,7 @@ namespace ProjektZKomponentem.Testy
         [DllImport(Biblioteka)] public static extern IntPtr SDL_JoystickOpen(int indeks);
         [DllImport(Biblioteka)] public static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int przycisk, byte stan);
 
-        /// <summary>An SDL_KEYDOWN or SDL_KEYUP event for a key code, as a real keyboard sends it.</summary>
+        /// <summary>An SDL_KEYDOWN or SDL_KEYUP event for a key code.</summary>
         public static void Klawisz(int kod, bool wcisniety)
         {
             var zdarzenie = new byte[56];

@@ -28,13 +28,13 @@ namespace ProjektZKomponentem.Testy
             Assert.All(podglad, p => Assert.True(p.R == p.G && p.G == p.B, $"not grey: {p}"));
             Assert.True(podglad.Select(p => p.R).Distinct().Count() > 20, "the depth-map preview is flat");
 
-            // The light at (1.5, 1.5, 1.5) throws the turning cube's centre (0, 0, 0.7) onto the floor
-            // at (-0.95, -0.95, 0.19), at (301, 339) on the screen: in shadow at any angle of the cube.
-            // (500, 345) lies on the floor far from every shadow.
-            var cien = Piksel(klatka, 301, 345);
-            var swiatlo = Piksel(klatka, 500, 345);
-            Assert.True(cien.G > 10 && cien.R < 5 && cien.B < 5, $"no floor in shadow: {cien}");
-            Assert.True(swiatlo.R < 5 && swiatlo.B < 5 && cien.G < swiatlo.G / 2, $"shadow {cien}, lit floor {swiatlo}");
+            // With the light at (1.5, 1.5, 1.5), the floor at (245, 322) on the screen, (-1.8, -0.95, -0.28),
+            // lies in the box's shadow, and at (301, 345), below the turning cube's centre, in the cube's
+            // at any angle. Around (500, 345) the floor lies far from every shadow, free of shadow acne.
+            var swiatlo = Enumerable.Range(0, 400).Select(i => Piksel(klatka, 490 + i % 20, 335 + i / 20)).MinBy(p => p.G);
+            Assert.True(swiatlo.R < 5 && swiatlo.B < 5 && swiatlo.G > 80, $"no lit floor: {swiatlo}");
+            foreach (var cien in new[] { Piksel(klatka, 245, 322), Piksel(klatka, 301, 345) })
+                Assert.True(cien.R < 5 && cien.B < 5 && cien.G > 10 && cien.G < swiatlo.G / 2, $"shadow {cien}, lit floor {swiatlo}");
         }
 
         [Fact]

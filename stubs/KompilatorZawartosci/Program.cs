@@ -57,7 +57,7 @@ namespace KompilatorZawartosci
             File.WriteAllBytes(cel, strumien.ToArray());
         }
 
-        record Parametr(string Nazwa, string Typ, float[] Domyslne);
+        record Parametr(string Nazwa, string Typ, float[] Domyslne, int Rejestr);
 
         /// <summary>
         /// An effect: one pass per "#pragma technique NAME", its shaders compiled from the source with
@@ -69,7 +69,6 @@ namespace KompilatorZawartosci
             var techniki = Regex.Matches(zrodlo, @"^\s*#pragma\s+technique\s+(\w+)", RegexOptions.Multiline)
                 .Select(m => m.Groups[1].Value).ToList();
             var parametry = new List<Parametr>();
-            var rejestry = new List<int>();
             var definicje = new StringBuilder();
             int rejestr = 0;
             zrodlo = Regex.Replace(zrodlo, @"^\s*uniform\s+(mat4|vec4|vec3|float|bool)\s+(\w+)\s*(=([^;]*))?;",
@@ -78,8 +77,7 @@ namespace KompilatorZawartosci
                     var typ = m.Groups[1].Value;
                     var domyslne = Regex.Matches(m.Groups[4].Value, @"-?[\d.]+|true")
                         .Select(d => d.Value == "true" ? 1f : float.Parse(d.Value, CultureInfo.InvariantCulture)).ToArray();
-                    parametry.Add(new Parametr(m.Groups[2].Value, typ, domyslne));
-                    rejestry.Add(rejestr);
+                    parametry.Add(new Parametr(m.Groups[2].Value, typ, domyslne, rejestr));
                     var r = $"Parametry[{rejestr}]";
                     definicje.AppendLine($"#define {m.Groups[2].Value} " + typ switch
                     {
@@ -109,7 +107,7 @@ namespace KompilatorZawartosci
             for (int i = 0; i < parametry.Count; i++)
             {
                 w.Write(i);
-                w.Write((ushort)(rejestry[i] * 16));
+                w.Write((ushort)(parametry[i].Rejestr * 16));
             }
 
             w.Write(techniki.Count * 2);
