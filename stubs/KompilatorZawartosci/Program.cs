@@ -66,6 +66,7 @@ namespace KompilatorZawartosci
         /// </summary>
         static void Efekt(string zrodlo, BinaryWriter xnb)
         {
+            var klucz = BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(zrodlo)));
             var techniki = Regex.Matches(zrodlo, @"^\s*#pragma\s+technique\s+(\w+)", RegexOptions.Multiline)
                 .Select(m => m.Groups[1].Value).ToList();
             var parametry = new List<Parametr>();
@@ -98,7 +99,7 @@ namespace KompilatorZawartosci
             w.Write(Encoding.ASCII.GetBytes("MGFX"));
             w.Write((byte)10);
             w.Write((byte)0);
-            w.Write(BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(zrodlo))));
+            w.Write(klucz);
 
             w.Write(1);
             w.Write("Parametry");
