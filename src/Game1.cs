@@ -263,17 +263,18 @@ namespace ProjektZKomponentem
 
             // The depth map is created on first draw and kept for the life of the game; its
             // 1024x1024 size need not match the window.
-            if (mapaGlebi == null) mapaGlebi = new RenderTarget2D(gd, szerokoscMapyGlebi, wysokoscMapyGlebi);
+            if (mapaGlebi == null) mapaGlebi = new RenderTarget2D(gd, szerokoscMapyGlebi, wysokoscMapyGlebi,
+                false, SurfaceFormat.Vector4, DepthFormat.Depth24);
 
             var technika = "Technika_MapaGlebi";
-            gd.Clear(Color.White);
             p1.Efekt.CurrentTechnique = p1.Efekt.Techniques[technika];
             p2.Efekt.CurrentTechnique = p2.Efekt.Techniques[technika];
             p3.Efekt.CurrentTechnique = p3.Efekt.Techniques[technika];
             czajnikEfekt.CurrentTechnique = czajnikEfekt.Techniques[technika];
             // First pass renders every object from the light into the depth map using the light's
-            // view-projection; the white clear is left on the back buffer, not on the depth map.
+            // view-projection; white, the farthest depth, is left where nothing is drawn.
             gd.SetRenderTarget(mapaGlebi);
+            gd.Clear(Color.White);
             Rysuj(gameTime);
 
             // The depth map must be unbound before it is handed to the effects as a texture, so

@@ -27,13 +27,16 @@ namespace ProjektZKomponentem.Testy
             var podglad = Enumerable.Range(0, 128 * 128).Select(i => Piksel(klatka, i % 128, i / 128)).ToList();
             Assert.All(podglad, p => Assert.True(p.R == p.G && p.G == p.B, $"not grey: {p}"));
             Assert.True(podglad.Select(p => p.R).Distinct().Count() > 20, "the depth-map preview is flat");
+            // Where nothing is drawn, the depth map keeps its clear: white, the farthest depth.
+            Assert.Equal(Color.White, Piksel(klatka, 127, 0));
 
             // With the light at (1.5, 1.5, 1.5), the floor at (245, 322) on the screen, (-1.8, -0.95, -0.28),
             // lies in the box's shadow, and at (301, 345), below the turning cube's centre, in the cube's
-            // at any angle. Around (500, 345) the floor lies far from every shadow, free of shadow acne.
+            // at any angle. So does the box's front at (305, 318), though the box is drawn after the cube
+            // into the depth map. Around (500, 345) the floor lies far from every shadow, free of shadow acne.
             var swiatlo = Enumerable.Range(0, 400).Select(i => Piksel(klatka, 490 + i % 20, 335 + i / 20)).MinBy(p => p.G);
             Assert.True(swiatlo.R < 5 && swiatlo.B < 5 && swiatlo.G > 80, $"no lit floor: {swiatlo}");
-            foreach (var cien in new[] { Piksel(klatka, 245, 322), Piksel(klatka, 301, 345) })
+            foreach (var cien in new[] { Piksel(klatka, 245, 322), Piksel(klatka, 301, 345), Piksel(klatka, 305, 318) })
                 Assert.True(cien.R < 5 && cien.B < 5 && cien.G > 10 && cien.G < swiatlo.G / 2, $"shadow {cien}, lit floor {swiatlo}");
         }
 
