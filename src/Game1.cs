@@ -27,7 +27,7 @@ namespace ProjektZKomponentem
 
         Model czajnik;
         Matrix czajnikWorld;
-        Vector3 polocenie_czajnik = new Vector3(0.7f, 0.5f, 0.75f);
+        Vector3 polozenieCzajnika = new Vector3(0.7f, 0.5f, 0.75f);
         Effect czajnikEfekt;
         
         Matrix View;
@@ -106,7 +106,7 @@ namespace ProjektZKomponentem
             p3.Efekt.Parameters["Kolor"].SetValue(Color.Green.ToVector4());
             p3.Efekt.Parameters["World"].SetValue(Matrix.CreateTranslation(polozenie3));
 
-            czajnikWorld = Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(polocenie_czajnik);
+            czajnikWorld = Matrix.CreateScale(0.5f) * Matrix.CreateTranslation(polozenieCzajnika);
             czajnik = Content.Load<Model>("teapot");
             // The teapot gets its own clone so its colour and world matrix do not overwrite the
             // shared effect used by the boxes.
@@ -230,11 +230,11 @@ namespace ProjektZKomponentem
                 szescianWorld *= Matrix.CreateTranslation(polozenie2);
                 p2.Efekt.Parameters["World"].SetValue(szescianWorld);
 
-                czajnikWorld *= Matrix.CreateTranslation(-polocenie_czajnik);
+                czajnikWorld *= Matrix.CreateTranslation(-polozenieCzajnika);
                 // The teapot turns by a fixed angle per update, so its speed follows the update
                 // rate, not elapsed time.
                 czajnikWorld *= Matrix.CreateRotationY(0.01f) * Matrix.CreateRotationZ(0.005f);
-                czajnikWorld *= Matrix.CreateTranslation(polocenie_czajnik);
+                czajnikWorld *= Matrix.CreateTranslation(polozenieCzajnika);
                 czajnikEfekt.Parameters["World"].SetValue(czajnikWorld);
             }
 
