@@ -66,8 +66,8 @@ namespace ProjektZKomponentem
                 2, 1f, 100f);
 
             View = Matrix.CreateLookAt(pozycjaKamery,
-                new Vector3(0f, 0f, 0f),
-                new Vector3(0f, 1f, 0f));
+                Vector3.Zero,
+                Vector3.Up);
 
             base.Initialize();
         }
